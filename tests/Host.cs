@@ -29,7 +29,7 @@ namespace FreeCameraAndCollision.Tests
             start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "example.dll"));
             foreach (string flag in flags) start.ArgumentList.Add(flag);
             using Process process = Process.Start(start)!;
-            process.StandardInput.Write(script.Replace("\n            ", "\n"));
+            process.StandardInput.Write(script);
             process.StandardInput.Close();
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
