@@ -79,7 +79,7 @@ internal static class Program
                 string path = rest.Substring(0, last);
                 Paths.Place place = Paths.Resolve(path);
                 place.Set(Paths.Parse(rest.Substring(last + 1), place.Type));
-                return path + " = " + Paths.Show(place.Get());
+                return "ok";
             case "quit":
                 Engine.Quit();
                 return "ok";
