@@ -28,7 +28,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => active;
@@ -73,11 +72,6 @@ namespace UnityEngine
                 if (component is T found) return found;
             }
             return default(T);
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return components.Find(type.IsInstanceOfType);
         }
 
         public Component GetComponent(string type)
@@ -204,12 +198,6 @@ namespace UnityEngine
         {
             get { return owner.name; }
             set { owner.name = value; }
-        }
-
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
         }
 
         public T GetComponent<T>()

@@ -185,7 +185,6 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => properties[name] = value;
         public Texture GetTexture(string name) => properties.TryGetValue(name, out object value) ? value as Texture : null;
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         public void CopyPropertiesFromMaterial(Material source)
         {
@@ -415,14 +414,13 @@ namespace UnityEngine.Rendering
     /// <summary>
     /// A list of drawing commands, run in order by Graphics.ExecuteCommandBuffer.
     /// </summary>
-    public class CommandBuffer : IDisposable
+    public class CommandBuffer
     {
         private readonly List<Action> commands = new List<Action>();
 
         public string name { get; set; }
 
         public void Clear() => commands.Clear();
-        public void Dispose() => commands.Clear();
         public void CopyTexture(Texture src, Texture dst) => commands.Add(() => dst.centreTexel = src.centreTexel);
         public void SetRenderTarget(RenderTexture rt) => commands.Add(() => RenderTexture.active = rt);
         public void SetGlobalTexture(int nameID, Texture value) => commands.Add(() => Shader.SetGlobalTexture(nameID, value));
