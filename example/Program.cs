@@ -293,7 +293,11 @@ internal static class Paths
             else if (container is IList list) list[int.Parse(key)] = value;
             else if (container is IDictionary dictionary) dictionary[Parse(key, container.GetType().GetGenericArguments()[0])] = value;
             else throw new ArgumentException("not a value that can be set");
-            if (container != null && container.GetType().IsValueType) owner.Set(container);
+            if (container != null && container.GetType().IsValueType && owner.Writable) owner.Set(container);
         }
+
+        // A struct from a property without a setter, such as ParticleSystem.main, writes through
+        // to its owner by itself.
+        private bool Writable => !(member is PropertyInfo property) || property.CanWrite;
     }
 }

@@ -164,12 +164,12 @@ public static class GameScene
         };
     }
 
-    // A storm far out, its clouds empty and not emitting; with lightning, a flash light and bolts.
+    // A storm far out, its clouds not emitting; with lightning, a flash light and bolts.
     private static void Storm(Transform parent, string name, Vector3 position, bool lightning)
     {
         GameObject storm = Child(parent, name, position);
-        Particles(storm.transform, "bottom clouds", false, false);
-        Particles(storm.transform, "rain", false, true);
+        Particles(storm.transform, "bottom clouds", true, false);
+        Particles(storm.transform, "rain", true, true);
         if (lightning)
         {
             GameObject flash = Child(storm.transform, "lightning", Vector3.zero);

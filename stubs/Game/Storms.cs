@@ -77,6 +77,15 @@ public class WanderingStorm : MonoBehaviour
     {
         bottomParticles = transform.Find("bottom clouds").GetComponent<ParticleSystem>();
     }
+
+    // Only an active storm shows its clouds and rain; the particles of one that isn't stand still.
+    private void Update()
+    {
+        foreach (ParticleSystem system in GetComponentsInChildren<ParticleSystem>(true))
+        {
+            if (system.transform.parent == transform) system.gameObject.SetActive(active);
+        }
+    }
 }
 
 /// <summary>

@@ -23,10 +23,8 @@ namespace BetterStorms
             GameObject storm = new GameObject("Better Storm Squall");
             storm.transform.SetParent(weatherStorms.transform, false);
             storm.transform.position = new Vector3(9000f, 700f, -14000f);
-            // Its clouds start empty and not emitting, as the game's own storms do.
-            ParticleSystem clouds = MakeParticles(storm.transform, "bottom clouds");
-            clouds.Stop(false, ParticleSystemStopBehavior.StopEmittingAndClear);
-            ParticleSystem.EmissionModule emission = clouds.emission;
+            // Its clouds don't emit, as the game's own storms' don't.
+            ParticleSystem.EmissionModule emission = MakeParticles(storm.transform, "bottom clouds").emission;
             emission.enabled = false;
             squall = storm.AddComponent<WanderingStorm>();
             storm.AddComponent<StormEye>().Shape = new StormShape { HasEye = true, ClearOuter = 3000f, ClearInner = 1000f };
