@@ -8,6 +8,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using BepInEx.Bootstrap;
 using FreeCameraAndCollision;
@@ -23,8 +24,9 @@ internal static class Program
         if (args.Contains("--player-model")) plugins.Add(typeof(SailwindPlayerModel.PlayerModelPlugin).Assembly);
         if (args.Contains("--better-storms")) plugins.Add(typeof(BetterStorms.BetterStormsPlugin).Assembly);
         plugins.Add(typeof(FreeCameraAndCollisionPlugin).Assembly);
+        // The plugins' Start runs on the first frame a command runs, so a first command can set
+        // what they find.
         Chainloader.Start(plugins.ToArray());
-        Engine.RunFrame();
         string line;
         while ((line = Console.ReadLine()) != null)
         {
@@ -173,6 +175,9 @@ internal static class Paths
         if (type == typeof(string)) return Unquote(text);
         if (type.IsEnum) return Enum.Parse(type, text, true);
         if (type.IsPrimitive) return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        // A function such as a Func<bool> claim, answering the value always.
+        if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Func<>))
+            return Expression.Lambda(type, Expression.Constant(Parse(text, type.GetGenericArguments()[0]))).Compile();
         // A struct such as Vector3 or Color from its fields in order: (x, y, z).
         object parsed = Activator.CreateInstance(type);
         string[] numbers = text.Trim('(', ')').Split(',');

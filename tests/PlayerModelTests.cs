@@ -43,6 +43,16 @@ namespace FreeCameraAndCollision.Tests
         }
 
         [Fact]
+        public void AClaimOnThePauseKeySetBeforePhotoModeConnectedStillHolds()
+        {
+            Host host = Host.Run(@"
+                set PauseMenuPatches.ExtraPauseKeyClaim true
+                key Escape
+                get GameState.inCursorMenu", "--player-model");
+            Assert.Equal("False", host.Get("GameState.inCursorMenu"));
+        }
+
+        [Fact]
         public void HideThePlayersBodyHidesAndShowsItAndLeavingShowsItAgain()
         {
             Host host = Host.Run(Open + @"

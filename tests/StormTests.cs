@@ -93,8 +93,8 @@ namespace FreeCameraAndCollision.Tests
             // volumetric fog 0.2 + 0.6 * 0.19777.
             Assert.Equal("0.004768753", host.Get(Blended));
             Assert.Equal(new[] { "0.004768753", "0.002" }, host.All(Target));
-            // Two frames of 1/60 of the 60 s transition ran before the pause menu stopped time.
-            Assert.Equal(new[] { "1", "0.00055555557" }, host.All(Lerp));
+            // One frame of 1/60 of the 60 s transition ran before the pause menu stopped time.
+            Assert.Equal(new[] { "1", "0.00027777778" }, host.All(Lerp));
             Assert.Equal(new[] { "0.31866086", "0.2" }, host.All(DayFog));
         }
 
@@ -167,8 +167,8 @@ namespace FreeCameraAndCollision.Tests
                 Gets(Paused, Bolt + ".particleCount") + "frames 60\n" +
                 Gets(Light + ".enabled", Light + ".intensity", "#lightning.WanderingStormLightning.lightTimer", Bolt + ".particleCount") +
                 Summon + Gets(Light + ".enabled", Bolt + ".particleCount", Bolt + ".isPlaying", Cooldown));
-            // 20 s less the two frames before the pause; float.MaxValue while summoned.
-            Assert.Equal(new[] { "19.966667", "3.4028235E+38", "19.966667" }, host.All(Cooldown));
+            // 20 s less the frame before the pause; float.MaxValue while summoned.
+            Assert.Equal(new[] { "19.983334", "3.4028235E+38", "19.983334" }, host.All(Cooldown));
             Assert.Equal(new[] { "False", "True", "True", "False" }, host.All(Light + ".enabled"));
             Assert.Equal(new[] { "True", "False" }, host.All(Bolt + ".isPlaying"));
             // The click's release frame is the first after the strike: 41 frames fall short of
@@ -263,10 +263,10 @@ namespace FreeCameraAndCollision.Tests
             Assert.Equal("0", host.Get(Clouds2 + ".particleCount"));
             Assert.Equal("False", host.Get(Clouds2 + ".main.useUnscaledTime"));
             Assert.Equal("False", host.Get(Light + ".enabled"));
-            Assert.Equal("19.966667", host.Get(Cooldown));
+            Assert.Equal("19.983334", host.Get(Cooldown));
             Assert.Equal("5000", host.All(Distance).Last());
             Assert.Equal("0.002", host.Get(Target));
-            Assert.Equal("0.00055555557", host.Get(Lerp));
+            Assert.Equal("0.00027777778", host.Get(Lerp));
             Assert.Equal("0.2", host.Get(DayFog));
             // The game's storm at 5 km applied again, into the clear sky the blended set shares.
             Assert.Equal("[[_Exposure, 0.9]]", host.Get(Skies[0]));
