@@ -83,8 +83,7 @@ namespace UnityEngine
             if (image == null) image = new RenderTexture(Screen.width, Screen.height, 0, RenderTextureFormat.ARGB32) { name = name + " image" };
             foreach (MonoBehaviour effect in GetComponents<MonoBehaviour>())
             {
-                if (effect.isActiveAndEnabled && Engine.Receives(effect, "OnRenderImage"))
-                    Engine.Send(effect, "OnRenderImage", image, null);
+                if (effect.isActiveAndEnabled) Engine.Send(effect, "OnRenderImage", image, null);
             }
         }
     }
