@@ -182,6 +182,7 @@ internal static class Paths
         object parsed = Activator.CreateInstance(type);
         string[] numbers = text.Trim('(', ')').Split(',');
         FieldInfo[] fields = type.GetFields(BindingFlags.Public | BindingFlags.Instance);
+        if (numbers.Length != fields.Length) throw new FormatException("expected " + fields.Length + " values");
         for (int i = 0; i < numbers.Length; i++) fields[i].SetValue(parsed, float.Parse(numbers[i], CultureInfo.InvariantCulture));
         return parsed;
     }
@@ -298,11 +299,13 @@ internal static class Paths
             else if (container is IList list) list[int.Parse(key)] = value;
             else if (container is IDictionary dictionary) dictionary[Parse(key, container.GetType().GetGenericArguments()[0])] = value;
             else throw new ArgumentException("not a value that can be set");
-            if (container != null && container.GetType().IsValueType && owner.Writable) owner.Set(container);
+            if (container == null || !container.GetType().IsValueType) return;
+            if (owner.Writable) owner.Set(container);
+            else if (container.GetType().DeclaringType != typeof(ParticleSystem)) throw new ArgumentException("not a value that can be set");
         }
 
-        // A struct from a property without a setter, such as ParticleSystem.main, writes through
-        // to its owner by itself.
+        // A struct from a property without a setter is a copy, except a ParticleSystem module such
+        // as ParticleSystem.main, which writes through to its owner by itself.
         private bool Writable => !(member is PropertyInfo property) || property.CanWrite;
     }
 }
