@@ -1437,6 +1437,10 @@ namespace FreeCameraAndCollision
             RenderSettings.ambientGroundColor = ScaledColour(2, RenderSettings.ambientGroundColor);
             RenderSettings.fogColor = ScaledColour(3, RenderSettings.fogColor);
             Material sky = RenderSettings.skybox;
+            // A skybox scaled before that is no longer shown gets its base exposure back, as in
+            // RestoreSky.
+            if (scaledSky != null && sky != scaledSky && scaledSky.GetFloat(ExposureId) == exposureWritten)
+                scaledSky.SetFloat(ExposureId, exposureBase);
             if (sky != null && sky.HasProperty(ExposureId))
             {
                 float exposureNow = sky.GetFloat(ExposureId);

@@ -187,7 +187,8 @@ namespace FreeCameraAndCollision.Tests
             string[] colours = { "RenderSettings.ambientLight", "RenderSettings.ambientEquatorColor", "RenderSettings.ambientGroundColor", "RenderSettings.fogColor" };
             Host host = Host.Run(Open + Summon + Strike + "frames 45\nclick \"more flash light\"\n" + Gets(Light + ".intensity") +
                 "drag \"slider flash sky brightness\" 1\nframes 10\n" + Gets(colours) + Gets(Exposure) + "drag \"slider storm distance\" 0\n" +
-                Gets(Exposure) + "drag \"slider flash sky brightness\" 0\n" + Gets(Exposure, colours[0]));
+                Gets(Exposure) + "drag \"slider flash sky brightness\" 0\n" + Gets(Exposure, colours[0]) +
+                "drag \"slider flash sky brightness\" 1\nclick \"weather Clear\"\nframes 2\nclick \"weather Rain\"\nframes 2\n" + Gets(Skies[2]));
             // One 0.5 step up from the held 4.32, which rounds to 4.5.
             Assert.Equal("5", host.Get(Light + ".intensity"));
             // x4 over the blended set at 8 km: ambient 0.7 - 0.45 * 0.19777 and so on.
@@ -199,6 +200,8 @@ namespace FreeCameraAndCollision.Tests
             // the new base: 4 * 0.54784; x1.0 leaves the game's own values.
             Assert.Equal(new[] { "[[_Exposure, 4.567142]]", "[[_Exposure, 2.19136]]", "[[_Exposure, 0.54784]]" }, host.All(Exposure));
             Assert.Equal("RGBA(0.277, 0.277, 0.305, 1.000)", host.Get(colours[0], 1));
+            // A sky the flash scaled gets its own exposure back when the weather moves off it.
+            Assert.Equal("[[_Exposure, 1.3]]", host.Get(Skies[2]));
         }
 
         [Fact]
