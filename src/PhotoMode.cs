@@ -1005,6 +1005,9 @@ namespace FreeCameraAndCollision
             // Rebuilt every frame, so changes the game makes to its own profile still show through
             // where the panel has set nothing.
             ApplyPicture();
+            // A set field of view holds over the one the free camera puts back when B turns it
+            // off.
+            if (fieldOfView.Set) SetFieldOfView(fieldOfView.Value);
             // Applied last, over the fog density the game set this frame.
             if (fogDensity.Set) RenderSettings.fogDensity *= fogDensity.Value;
             // The body is forced visible only while the free camera is on and the boat camera off;

@@ -98,8 +98,12 @@ namespace FreeCameraAndCollision.Tests
                 drag ""slider field of view"" 1.2
                 get #""player view"".Camera.fieldOfView
                 drag ""slider field of view"" -0.2
+                get #""player view"".Camera.fieldOfView
+                key B
+                frames 2
                 get #""player view"".Camera.fieldOfView");
-            Assert.Equal(new[] { "65", "20" }, host.All(View + ".Camera.fieldOfView"));
+            // Turning the free camera off keeps the row's field of view, not the one it puts back.
+            Assert.Equal(new[] { "65", "20", "20" }, host.All(View + ".Camera.fieldOfView"));
         }
 
         [Fact]
