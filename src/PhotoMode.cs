@@ -1434,16 +1434,15 @@ namespace FreeCameraAndCollision
 
         private void ScaleSky()
         {
+            // A skybox scaled before that is no longer shown is put back first, with the colours,
+            // which are then scaled again from their bases.
+            if (scaledSky != null && scaledSky != RenderSettings.skybox) RestoreSky();
             // The four colours are scaled through ScaledColour so each keeps its own base.
             RenderSettings.ambientLight = ScaledColour(0, RenderSettings.ambientLight);
             RenderSettings.ambientEquatorColor = ScaledColour(1, RenderSettings.ambientEquatorColor);
             RenderSettings.ambientGroundColor = ScaledColour(2, RenderSettings.ambientGroundColor);
             RenderSettings.fogColor = ScaledColour(3, RenderSettings.fogColor);
             Material sky = RenderSettings.skybox;
-            // A skybox scaled before that is no longer shown gets its base exposure back, as in
-            // RestoreSky.
-            if (scaledSky != null && sky != scaledSky && scaledSky.GetFloat(ExposureId) == exposureWritten)
-                scaledSky.SetFloat(ExposureId, exposureBase);
             if (sky != null && sky.HasProperty(ExposureId))
             {
                 float exposureNow = sky.GetFloat(ExposureId);
