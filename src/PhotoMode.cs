@@ -934,14 +934,14 @@ namespace FreeCameraAndCollision
                 TakeStormParticle(systems[i], systems[i] != null && systems[i].main.useUnscaledTime);
         }
 
-        private void TakeStormParticle(ParticleSystem system, bool had)
+        private void TakeStormParticle(ParticleSystem system, bool wasUnscaled)
         {
             // A system already taken is skipped: recording it again would save the true it was set
             // to, and Close would leave it on unscaled time.
             if (system == null || stormParticles.Contains(system)) return;
             ParticleSystem.MainModule main = system.main;
             stormParticles.Add(system);
-            stormParticlesUnscaled.Add(had);
+            stormParticlesUnscaled.Add(wasUnscaled);
             main.useUnscaledTime = true;
         }
 
@@ -953,20 +953,20 @@ namespace FreeCameraAndCollision
             nextParticleScan = Time.unscaledTime + 1f;
             // A system found after opening is recorded with what weather slot 3 had before
             // opening, instead of its current flag.
-            bool rainHad = savedParticleUnscaled.Length > 3 && savedParticleUnscaled[3];
+            bool rainWasUnscaled = savedParticleUnscaled.Length > 3 && savedParticleUnscaled[3];
             Transform shifting = Refs.shiftingWorld;
             // Sand particles are looked for beside weather slot 3, under its parent.
             ParticleSystem ownSand = weatherParticles.Length > 3 ? weatherParticles[3] : null;
             Transform sand = ownSand != null ? ownSand.transform.parent : null;
-            TakeBetterStormParticle(shifting != null ? shifting.Find("Better Storm Rain") : null, atOpen, rainHad);
-            TakeBetterStormParticle(shifting != null ? shifting.Find("Better Storm Gentle Snow Particles") : null, atOpen, rainHad);
-            TakeBetterStormParticle(sand != null ? sand.Find("Better Storm Sand Particles") : null, atOpen, rainHad);
+            TakeBetterStormParticle(shifting != null ? shifting.Find("Better Storm Rain") : null, atOpen, rainWasUnscaled);
+            TakeBetterStormParticle(shifting != null ? shifting.Find("Better Storm Gentle Snow Particles") : null, atOpen, rainWasUnscaled);
+            TakeBetterStormParticle(sand != null ? sand.Find("Better Storm Sand Particles") : null, atOpen, rainWasUnscaled);
         }
 
-        private void TakeBetterStormParticle(Transform found, bool atOpen, bool rainHad)
+        private void TakeBetterStormParticle(Transform found, bool atOpen, bool rainWasUnscaled)
         {
             ParticleSystem system = found != null ? found.GetComponent<ParticleSystem>() : null;
-            if (system != null) TakeStormParticle(system, atOpen ? system.main.useUnscaledTime : rainHad);
+            if (system != null) TakeStormParticle(system, atOpen ? system.main.useUnscaledTime : rainWasUnscaled);
         }
 
         // Runs after the game's own updates, so what is written here holds
