@@ -1804,8 +1804,8 @@ namespace FreeCameraAndCollision
                     // f is the cubic curve minus the value read, and the divisor is its
                     // derivative, so each step is a Newton step toward the gamma value the curve
                     // maps to it.
-                    float f = (((0.305306011f * g + 0.6821711f) * g + 0.0125228781f) * g) - value;
-                    g -= f / (((0.91591803f * g + 1.3643422f) * g + 0.0125228781f));
+                    float f = ((0.305306011f * g + 0.6821711f) * g + 0.0125228781f) * g - value;
+                    g -= f / ((0.91591803f * g + 1.3643422f) * g + 0.0125228781f);
                 }
                 value = g;
             }
