@@ -2087,8 +2087,8 @@ namespace FreeCameraAndCollision
             rows.Add(AddSlider(parts, SliderId.ChromaticAberration, "chromatic aberration", rows.Count, ref y));
             rows.Add(AddSlider(parts, SliderId.Fog, "fog", rows.Count, ref y));
             rows.Add(AddSlider(parts, SliderId.VolumetricFog, "volumetric fog", rows.Count, ref y));
-            // The slider rows are indexed in the order added, starting with the storm rows added
-            // in AddStormRows.
+            // The slider rows are indexed in the order added: time of day, then the storm rows
+            // added in AddStormRows, then the rest.
             sliderRows = rows.ToArray();
 
             AddHeading(parts, "EXTRAS", ref y);
