@@ -276,20 +276,20 @@ namespace FreeCameraAndCollision
         // copies the settings page's recover button once, as the photo mode button
         internal static void EnsureGameMenuButton(StartMenu startMenu)
         {
-            GameObject sub = SettingsUiField?.GetValue(startMenu) as GameObject;
-            Transform anchor = sub != null ? sub.transform.Find("button recover") : null;
+            GameObject settings = SettingsUiField?.GetValue(startMenu) as GameObject;
+            Transform recover = settings != null ? settings.transform.Find("button recover") : null;
             // Finding the copy by name is what stops a second copy on later calls, so the copy
             // must keep exactly GameMenuButtonName.
-            if (anchor == null || anchor.parent.Find(GameMenuButtonName) != null)
+            if (recover == null || recover.parent.Find(GameMenuButtonName) != null)
             {
                 return;
             }
-            Transform button = (Object.Instantiate(anchor.gameObject, anchor.parent)).transform;
+            Transform button = Object.Instantiate(recover.gameObject, recover.parent).transform;
             // Object.Instantiate appends "(Clone)" no matter what it was handed
             button.name = GameMenuButtonName;
             button.localPosition = GameMenuButtonPosition;
-            button.localRotation = anchor.localRotation;
-            button.localScale = anchor.localScale;
+            button.localRotation = recover.localRotation;
+            button.localScale = recover.localScale;
             button.gameObject.SetActive(true);
             foreach (TextMesh label in button.GetComponentsInChildren<TextMesh>(true))
             {
