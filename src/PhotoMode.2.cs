@@ -1113,13 +1113,13 @@ namespace FreeCameraAndCollision
         {
             GameObject copy = Instantiate(source.gameObject, panelRoot);
             copy.name = name;
-            Transform transform = copy.transform;
+            Transform copied = copy.transform;
             // Removed from the end, since DestroyImmediate shifts the indices of the children
             // after it.
-            for (int i = transform.childCount - 1; i >= 0; i--)
+            for (int i = copied.childCount - 1; i >= 0; i--)
             {
                 // only the part itself is wanted, not its children
-                DestroyImmediate(transform.GetChild(i).gameObject);
+                DestroyImmediate(copied.GetChild(i).gameObject);
             }
             foreach (GoPointerButton pointer in copy.GetComponents<GoPointerButton>())
             {
@@ -1141,9 +1141,9 @@ namespace FreeCameraAndCollision
 
             // Keeps the source's orientation relative to the page, whatever rotation the panel
             // root has.
-            transform.localRotation = Quaternion.Inverse(parts.Page.rotation) * source.rotation;
-            transform.localScale = PageScale(parts, source);
-            transform.localPosition = new Vector3(x, y, z);
+            copied.localRotation = Quaternion.Inverse(parts.Page.rotation) * source.rotation;
+            copied.localScale = PageScale(parts, source);
+            copied.localPosition = new Vector3(x, y, z);
             copy.SetActive(true);
             return copy;
         }
@@ -1273,14 +1273,14 @@ namespace FreeCameraAndCollision
             GameObject copy = Copy(parts, parts.Paper, "paper", 0f, 0f, 0f);
             // The paper is scaled against its mesh's bounds, so its size in panel units is exactly
             // the width and height.
-            Bounds mesh = copy.GetComponent<MeshFilter>().sharedMesh.bounds;
-            Transform transform = copy.transform;
-            Vector3 scale = transform.localScale;
-            transform.localScale = new Vector3(width / mesh.size.x, height / mesh.size.y, scale.z);
-            Vector3 wanted = new Vector3(PanelWidth * 0.5f, -panelHeight * 0.5f, PaperDepth);
-            // mesh.center is in the mesh's own unscaled local space
-            transform.localPosition = wanted - transform.localRotation
-                * Vector3.Scale(mesh.center, transform.localScale);
+            Bounds bounds = copy.GetComponent<MeshFilter>().sharedMesh.bounds;
+            Transform paperTransform = copy.transform;
+            Vector3 scale = paperTransform.localScale;
+            paperTransform.localScale = new Vector3(width / bounds.size.x, height / bounds.size.y, scale.z);
+            Vector3 centre = new Vector3(PanelWidth * 0.5f, -panelHeight * 0.5f, PaperDepth);
+            // bounds.center is in the mesh's own unscaled local space
+            paperTransform.localPosition = centre - paperTransform.localRotation
+                * Vector3.Scale(bounds.center, paperTransform.localScale);
 
             // its own material, lit from within so the scene's light does not change it
             Renderer renderer = copy.GetComponent<Renderer>();
