@@ -985,12 +985,12 @@ namespace FreeCameraAndCollision
                 Bars = page.Find("slider fov/text volume"),
                 Arrow = page.Find("button back/text (1)"),
             };
-            GPButtonSliderVolume strip = parts.Strip != null
+            GPButtonSliderVolume slider = parts.Strip != null
                 ? parts.Strip.GetComponent<GPButtonSliderVolume>()
                 : null;
             if (parts.Paper == null || parts.Plate == null || parts.PlateText == null
                 || parts.Mark == null || parts.Label == null || parts.Heading == null
-                || parts.Value == null || strip == null || parts.Bars == null || parts.Arrow == null
+                || parts.Value == null || slider == null || parts.Bars == null || parts.Arrow == null
                 || AutosaveUI.instance.onMaterial == null || AutosaveUI.instance.offMaterial == null)
             {
                 plugin.LogInitializationError(
@@ -1013,7 +1013,7 @@ namespace FreeCameraAndCollision
             plateInk = parts.PlateText.GetComponent<TextMesh>().color;
             // barTexts[n] holds n bar glyphs for n from 0 to 20, built once so a refresh only
             // assigns a string.
-            string bar = string.IsNullOrEmpty(strip.bar) ? "▋" : strip.bar;
+            string bar = string.IsNullOrEmpty(slider.bar) ? "▋" : slider.bar;
             for (int filled = 0; filled <= BarCount; filled++)
             {
                 barTexts[filled] = filled == 0 ? string.Empty : barTexts[filled - 1] + bar;
@@ -1028,14 +1028,13 @@ namespace FreeCameraAndCollision
             panelRoot.SetParent(uiCamera.transform, false);
 
             hits.Clear();
-            float left = Padding;
             // Panel space starts at 0 at the top, and y only grows more negative. Each row steps
             // to its centre, places its parts, then steps to its bottom.
             float y = -Padding - ButtonRowHeight * 0.5f;
 
             // (2.84 - 2 × 0.14 - 0.05) / 2 = 1.255, two buttons with one gap between them.
             float halfWidth = (PanelWidth - 2f * Padding - Gap) * 0.5f;
-            AddButton(parts, Part.HideUi, "Hide UI", left + halfWidth * 0.5f, y, halfWidth);
+            AddButton(parts, Part.HideUi, "Hide UI", Padding + halfWidth * 0.5f, y, halfWidth);
             AddButton(parts, Part.Leave, "Leave", PanelWidth - Padding - halfWidth * 0.5f, y, halfWidth);
             y -= ButtonRowHeight * 0.5f;
 
@@ -1052,7 +1051,7 @@ namespace FreeCameraAndCollision
             for (int i = 0; i < presets; i++)
             {
                 weatherPlates[i] = AddButton(parts, Part.Weather, WeatherNames[i],
-                    left + presetWidth * 0.5f + i * (presetWidth + Gap), y, presetWidth, i + 1);
+                    Padding + presetWidth * 0.5f + i * (presetWidth + Gap), y, presetWidth, i + 1);
             }
             y -= ButtonRowHeight * 0.5f;
 
@@ -1236,15 +1235,15 @@ namespace FreeCameraAndCollision
             float x = StripLeft + StripWidth * 0.5f;
             Renderer plate = AddPlate(parts, parts.Strip, "slider " + label, x, y, StripWidth, StripHeight);
             // The ratio of the new strip width to the source strip's width in page space.
-            float stripWidth = StripWidth / PageScale(parts, parts.Strip).x;
-            row.BarsLeft = StripLeft + parts.BarsInset * stripWidth;
+            float stretch = StripWidth / PageScale(parts, parts.Strip).x;
+            row.BarsLeft = StripLeft + parts.BarsInset * stretch;
             // The bars are inset on both sides by the same amount, scaled with the strip.
-            row.BarsWidth = StripWidth - 2f * parts.BarsInset * stripWidth;
+            row.BarsWidth = StripWidth - 2f * parts.BarsInset * stretch;
             row.Bars = AddText(parts, parts.Bars, "bars " + label, "",
                 row.BarsLeft, y, TextAnchor.MiddleLeft);
             Vector3 barScale = row.Bars.transform.localScale;
             // The bar text is stretched by the same ratio so that 20 glyphs span the wider strip.
-            row.Bars.transform.localScale = new Vector3(barScale.x * stripWidth, barScale.y, barScale.z);
+            row.Bars.transform.localScale = new Vector3(barScale.x * stretch, barScale.y, barScale.z);
             row.Value = AddText(parts, parts.Value, "value " + label, "",
                 ValueRight, y, TextAnchor.MiddleRight);
             // The slider's hit covers the whole row height, not just the strip.
