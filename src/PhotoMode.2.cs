@@ -1267,7 +1267,7 @@ namespace FreeCameraAndCollision
             float width = PanelWidth + 2f * PaperMargin;
             float height = panelHeight + 2f * PaperMargin;
             // panel space is left-to-right x, downwards y from the panel's top-left corner
-            paperArea = new Rect(0f - PaperMargin, -panelHeight - PaperMargin, width, height);
+            paperArea = new Rect(-PaperMargin, -panelHeight - PaperMargin, width, height);
 
             GameObject copy = Copy(parts, parts.Paper, "paper", 0f, 0f, 0f);
             // The paper is scaled against its mesh's bounds, so its size in panel units is exactly
@@ -1330,17 +1330,17 @@ namespace FreeCameraAndCollision
             layoutHeight = Screen.height;
             // Half the view height at distance 3, the panel's depth. A 60° field of view gives tan
             // 30° × 3 ≈ 1.73.
-            float halfHeight = Mathf.Tan(uiCamera.fieldOfView * 0.5f * Mathf.Deg2Rad) * 3f;
+            float halfHeight = Mathf.Tan(uiCamera.fieldOfView * 0.5f * Mathf.Deg2Rad) * PanelDistance;
             float halfWidth = halfHeight * uiCamera.aspect;
             float inset = halfHeight * ScreenMargin;
             // The settings page's scale relative to the UI camera, so PanelScale is measured
             // against the page's own size.
-            float source = settingsUi.transform.lossyScale.x / uiCamera.transform.lossyScale.x;
+            float pageScale = settingsUi.transform.lossyScale.x / uiCamera.transform.lossyScale.x;
             float paperHeight = panelHeight + 2f * PaperMargin;
             // The smaller of the fixed scale and the scale that fits the paper in the screen
             // height less both margins.
-            float scale = source * Mathf.Min(PanelScale,
-                (2f * halfHeight - 2f * inset) / (source * paperHeight));
+            float scale = pageScale * Mathf.Min(PanelScale,
+                (2f * halfHeight - 2f * inset) / (pageScale * paperHeight));
             panelRoot.localScale = new Vector3(scale, scale, scale);
             panelRoot.localRotation = Quaternion.identity;
             // The panel's origin is its top-left corner, so it moves left by its width and up by
