@@ -1359,7 +1359,7 @@ namespace FreeCameraAndCollision
                 PlacePanel();
             }
 
-            HandlePointer((Vector2)Input.mousePosition,
+            HandlePointer(Input.mousePosition,
                 Input.GetMouseButtonDown(0) && !Input.GetMouseButton(1),
                 Input.GetMouseButton(0));
             // Checked again because HandlePointer may have hidden or closed the panel.
@@ -1395,29 +1395,28 @@ namespace FreeCameraAndCollision
             }
 
             mouseOverPanel = struck && paperArea.Contains(point);
-            int hovered = -1;
+            int hit = -1;
             if (mouseOverPanel)
             {
                 // The first matching hit in build order wins.
                 for (int i = 0; i < hits.Count; i++)
                 {
-                    Hit hit = hits[i];
-                    if (hit.Area.Contains(point) && CanPress(hits[i]))
+                    if (hits[i].Area.Contains(point) && CanPress(hits[i]))
                     {
-                        hovered = i;
+                        hit = i;
                         break;
                     }
                 }
             }
-            SetHovered(hovered);
+            SetHovered(hit);
 
-            if (pressed && hovered >= 0)
+            if (pressed && hit >= 0)
             {
                 if (UISoundPlayer.instance != null)
                 {
                     UISoundPlayer.instance.PlayUIClickSound();
                 }
-                Press(hits[hovered], point);
+                Press(hits[hit], point);
             }
         }
 
